@@ -1,0 +1,10 @@
+namespace BeSafePlus.Messages;
+
+public static class BeSafeMessage
+{
+    // Indicates terms are accepted and permissions are granted
+    public class TermsAccepted(bool hp)
+    {
+        public bool HasPermissions { get; set; } = hp;
+    }
+}

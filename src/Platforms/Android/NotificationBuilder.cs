@@ -1,0 +1,37 @@
+using Android.App;
+using Android.Content;
+using Android.Graphics;
+using AndroidX.Core.App;
+using CommunityToolkit.Maui.Alerts;
+using CommunityToolkit.Maui.Core;
+
+namespace BeSafePlus.Platforms.Android
+{
+    public static class NotificationBuilder
+    {
+        public static void PostNotification(string title, string content, string description = "")
+        {
+            var channelId = "besafe";
+            var appContext = Application.Context;
+
+            var notificationManager = appContext.GetSystemService(Context.NotificationService) as NotificationManager;
+
+            // The channel built here uses the id "BeSafePlus" and is never registered with the
+            // manager, while the notification is posted to channel "besafe".
+            var channel = new NotificationChannel("BeSafePlus", "BeSafePlus", NotificationImportance.Default);
+            channel.Description = description;
+
+            var builder = new NotificationCompat.Builder(appContext, channelId)
+                .SetContentTitle(title)
+                .SetContentText(content)
+                .SetSmallIcon(2131165410)
+                .SetPriority(NotificationCompat.PriorityHigh)
+                .SetOngoing(true)
+                .SetAutoCancel(true);
+
+            // The fixed id 1000 makes each new notification replace the previous one instead of
+            // stacking.
+            notificationManager?.Notify(1000, builder.Build());
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Android.Content;
+
+namespace BeSafePlus.Platforms.Android.Scheduling
+{
+    public interface IScheduleService
+    {
+        /// <summary>
+        /// Schedules TReceiver to run after the given delay, keyed by the request code.
+        /// </summary>
+        void ScheduleAlarm<TReceiver>(int requsetCode, TimeSpan timeSpan) where TReceiver : BroadcastReceiver;
+    }
+}
