@@ -25,9 +25,9 @@ namespace BeSafePlus
                 UserAppTheme = AppTheme.Light;
             }
 
-            // Shell.Current is usable here only because MainPage was set to the AppShell above, so
-            // this must stay after that assignment.
-            Shell.Current.Navigated += OnShellNavigated;
+            // Shell.Current stays null until the app has a window, so the AppShell set as MainPage
+            // above is subscribed to directly.
+            ((AppShell)MainPage).Navigated += OnShellNavigated;
         }
 
         private void OnShellNavigated(object sender, ShellNavigatedEventArgs e)

@@ -5,7 +5,6 @@ using System.Numerics;
 
 #if ANDROID
 using BeSafePlus.Platforms.Android;
-using BeSafePlus.Platforms.Android.Sensors;
 using BeSafePlus.Services;
 using BeSafePlus.Services.Interfaces;
 #endif

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Java.Util.Jar.Attributes;
 using Math = System.Math;
 
 namespace BeSafePlus.Services

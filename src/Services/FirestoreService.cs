@@ -1,8 +1,4 @@
-using Google.Apis.Auth.OAuth2;
 using Google.Cloud.Firestore;
-using Google.Rpc;
-using Grpc.Auth;
-using Grpc.Core;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Intrinsics.Arm;

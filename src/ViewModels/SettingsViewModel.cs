@@ -13,7 +13,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Storage;
 using System.Threading.Tasks;
 using System.Globalization;
-using BeSafePlus.Helpers;
 using System.Transactions;
 
 

@@ -2,8 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using AndroidX.Core.App;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 
 namespace BeSafePlus.Platforms.Android
 {
@@ -12,7 +10,7 @@ namespace BeSafePlus.Platforms.Android
         public static void PostNotification(string title, string content, string description = "")
         {
             var channelId = "besafe";
-            var appContext = Application.Context;
+            var appContext = global::Android.App.Application.Context;
 
             var notificationManager = appContext.GetSystemService(Context.NotificationService) as NotificationManager;
 

@@ -1,6 +1,5 @@
 using Android.Views;
 using BeSafePlus.Services;
-using static Android.Graphics.ColorSpace;
 
 namespace BeSafePlus.Platforms.Android.UI
 {

@@ -7,11 +7,8 @@ using BeSafePlus.Services.Interfaces;
 using System;
 using System.Diagnostics;
 using Google.Cloud.Firestore;
-using Google.Protobuf.Collections;
 using Microsoft.Extensions.DependencyInjection;
 using BeSafePlus.Services;
-using static Java.Util.Jar.Attributes;
-using static Android.Icu.Util.LocaleData;
 using BeSafePlus.Platforms.Android.CustomBroadcastReceivers;
 using BeSafePlus.Extensions;
 

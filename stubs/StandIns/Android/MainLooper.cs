@@ -1,0 +1,105 @@
+// Stand-in of Android's main looper: one thread that runs the work posted to it in order, as the
+// app's main thread. It counts the work queued and the async operations started on it, so the phone
+// can tell when the work a command set off has finished.
+using System.Collections.Concurrent;
+using Android.Runtime;
+
+namespace StandIns;
+
+public sealed class MainLooper : SynchronizationContext
+{
+    private readonly BlockingCollection<(SendOrPostCallback Callback, object? State)> _queue = new();
+    private readonly Thread _thread;
+    private int _queued;
+    private int _operations;
+
+    public MainLooper()
+    {
+        _thread = new Thread(Loop) { IsBackground = true, Name = "main" };
+        _thread.Start();
+    }
+
+    public bool IsCurrent => Thread.CurrentThread == _thread;
+
+    private void Loop()
+    {
+        SetSynchronizationContext(this);
+        foreach (var (callback, state) in _queue.GetConsumingEnumerable())
+        {
+            try
+            {
+                callback(state);
+            }
+            catch (Exception ex)
+            {
+                AndroidEnvironment.Raise(ex);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref _queued);
+            }
+        }
+    }
+
+    public override void Post(SendOrPostCallback d, object? state)
+    {
+        Interlocked.Increment(ref _queued);
+        _queue.Add((d, state));
+    }
+
+    public override void Send(SendOrPostCallback d, object? state) => Run(() => d(state));
+
+    public void Post(Action action) => Post(_ => action(), null);
+
+    /// <summary>
+    /// Runs the action on the main thread and waits for it; its exception is thrown here.
+    /// </summary>
+    public void Run(Action action)
+    {
+        if (IsCurrent)
+        {
+            action();
+            return;
+        }
+        Exception? error = null;
+        using var done = new ManualResetEventSlim();
+        Post(() =>
+        {
+            try { action(); }
+            catch (Exception ex) { error = ex; }
+            finally { done.Set(); }
+        });
+        done.Wait();
+        if (error != null)
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(error);
+    }
+
+    public override void OperationStarted() => Interlocked.Increment(ref _operations);
+
+    public override void OperationCompleted() => Interlocked.Decrement(ref _operations);
+
+    public override SynchronizationContext CreateCopy() => this;
+
+    /// <summary>
+    /// Waits until no work is queued and every operation started on the main thread has ended or
+    /// waits on the user (one an open popup). Returns false when the timeout passes first.
+    /// </summary>
+    public bool WaitIdle(Func<int> waitingOnUser, TimeSpan timeout)
+    {
+        var deadline = DateTime.UtcNow + timeout;
+        var quiet = 0;
+        while (DateTime.UtcNow < deadline)
+        {
+            var idle = Volatile.Read(ref _queued) == 0
+                && Volatile.Read(ref _operations) <= waitingOnUser()
+                && ThreadPool.PendingWorkItemCount == 0;
+            quiet = idle ? quiet + 1 : 0;
+            if (quiet >= 3)
+                return true;
+            Thread.Sleep(5);
+        }
+        return false;
+    }
+
+    public void Quit() => _queue.CompleteAdding();
+}

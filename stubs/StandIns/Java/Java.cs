@@ -1,0 +1,17 @@
+// Stand-in of the Java.Lang and Java.Time bindings the app uses.
+namespace Java.Lang
+{
+    public class Object
+    {
+    }
+}
+
+namespace Java.Time
+{
+    public sealed class Duration(TimeSpan value)
+    {
+        public TimeSpan Value { get; } = value;
+
+        public static Duration OfMinutes(long minutes) => new(TimeSpan.FromMinutes(minutes));
+    }
+}
