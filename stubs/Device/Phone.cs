@@ -59,10 +59,9 @@ public sealed class Phone : IDisposable
     {
         var text = new StringBuilder();
         var page = Shell.CurrentPage;
+        text.AppendLine($"page: {Shell.CurrentState.Location} \"{(string.IsNullOrEmpty(page.Title) ? Shell.CurrentItem?.CurrentItem?.CurrentItem?.Title : page.Title)}\"");
         if (Popup is { } popup)
             text.AppendLine($"popup: {popup.GetType().Name}");
-        else
-            text.AppendLine($"page: {Shell.CurrentState.Location} \"{(string.IsNullOrEmpty(page.Title) ? Shell.CurrentItem?.CurrentItem?.CurrentItem?.Title : page.Title)}\"");
         foreach (var element in Visible((Element?)Popup ?? page))
             text.AppendLine("  " + Describe(element));
         var flyout = ((IShellController)Shell).GenerateFlyoutGrouping().SelectMany(g => g).OfType<BaseShellItem>();
