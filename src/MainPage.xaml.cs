@@ -38,6 +38,8 @@ public partial class MainPage : ContentPage
     protected override async void OnAppearing()
     {
         base.OnAppearing();
+        // The goal is read again, so a goal saved in the settings shows here.
+        await _vm.LoadStepGoal();
         bool hasAcceptedTerms = Preferences.Default.Get( ToSPreference, false );
         string usageType = Preferences.Default.Get( UsageTypePreference, string.Empty );
 

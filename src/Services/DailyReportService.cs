@@ -88,20 +88,15 @@ namespace BeSafePlus.Services
                     }
                     var previous = curr;
 
-                    // With exactly two records this loop never runs, so no time after the second
-                    // record is added up to EndOfDay.
                     foreach (var current in activityDtos.Skip(2))
                     {
                         this.AddHours(previous.ActivityState, (current.Time - previous.Time).TotalHours);
-
-                        // If this is the last record, accumulate time up to end of day
-                        if (current == activityDtos.Last())
-                        {
-                            this.AddHoursRelativeToEndOfDay(current);
-                        }
-
                         previous = current;
                     }
+
+                    // Accumulate time from the last record up to end of day, whatever the number
+                    // of records
+                    this.AddHoursRelativeToEndOfDay(previous);
 
                     // Validate totals
                     var totalHours = _activeHours + _stationaryHours + _phoneInUseHours;

@@ -175,7 +175,12 @@ namespace BeSafePlus.ViewModels
         public string WeekLabel => GetWeekLabel();
         public string MonthLabel => GetMonthLabel();
 
-        public string WeekWarningText { get; private set; }
+        private string _weekWarningText;
+        public string WeekWarningText
+        {
+            get => _weekWarningText;
+            private set => SetProperty(ref _weekWarningText, value);
+        }
         public IRelayCommand PreviousWeekCommand { get; }
         public IRelayCommand NextWeekCommand { get; }
 

@@ -760,9 +760,10 @@ public partial class SettingsViewModel : ObservableObject
     private bool IsValidWeight(string input, out string weight)
     {
         // AllowDecimalPoint alone rejects signs, thousands separators and surrounding whitespace.
-        // The invariant culture is tried first, so "72.5" parses there as 72.5.
+        // The invariant culture is tried first, so "72.5" parses there as 72.5, then the Danish
+        // one, so "72,5" does too.
         if (decimal.TryParse(input, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out decimal parsedWeight) ||
-            decimal.TryParse(input, NumberStyles.AllowDecimalPoint, CultureInfo.GetCultureInfo("dk-format"), out parsedWeight))
+            decimal.TryParse(input, NumberStyles.AllowDecimalPoint, CultureInfo.GetCultureInfo("da-DK"), out parsedWeight))
         {
             weight = parsedWeight.ToString(CultureInfo.InvariantCulture);
             return true;

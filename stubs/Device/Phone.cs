@@ -29,13 +29,13 @@ public sealed class Phone : IDisposable
 
     private static Shell Shell => (Shell)Application.Current!.Windows[0].Page!;
 
-    private static Popup? Popup => PopupExtensions.OpenPopups.LastOrDefault();
+    private static Popup? Popup => PopupExtensions.Newest;
 
     public void Dispose() => AndroidSystem.Shutdown();
 
     private static void WaitIdle()
     {
-        if (!AndroidSystem.Looper.WaitIdle(() => PopupExtensions.OpenPopups.Count, BusyLimit))
+        if (!AndroidSystem.WaitIdle(BusyLimit))
             throw new TimeoutException("The app is still busy");
     }
 

@@ -14,10 +14,11 @@ namespace BeSafePlus.Platforms.Android
 
             var notificationManager = appContext.GetSystemService(Context.NotificationService) as NotificationManager;
 
-            // The channel built here uses the id "BeSafePlus" and is never registered with the
-            // manager, while the notification is posted to channel "besafe".
-            var channel = new NotificationChannel("BeSafePlus", "BeSafePlus", NotificationImportance.Default);
+            // The channel is registered under the id the notification is posted to, since Android
+            // 8 and later drop a notification whose channel does not exist.
+            var channel = new NotificationChannel(channelId, "BeSafePlus", NotificationImportance.Default);
             channel.Description = description;
+            notificationManager?.CreateNotificationChannel(channel);
 
             var builder = new NotificationCompat.Builder(appContext, channelId)
                 .SetContentTitle(title)

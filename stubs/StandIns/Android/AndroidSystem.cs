@@ -10,6 +10,7 @@ using Android.Hardware;
 using Android.Runtime;
 using Android.Util;
 using AndroidX.Work;
+using CommunityToolkit.Maui.Views;
 
 namespace StandIns;
 
@@ -75,6 +76,12 @@ public static class AndroidSystem
             Looper.Post(activity.PerformResume);
         });
     }
+
+    /// <summary>
+    /// Waits until the work set off has finished, but for what waits on the open popup; false when
+    /// the timeout passes first.
+    /// </summary>
+    public static bool WaitIdle(TimeSpan timeout) => Looper.WaitIdle(() => PopupExtensions.Newest?.OperationsWaiting ?? 0, timeout);
 
     /// <summary>
     /// The phone shuts down: its services are stopped and the main thread ends.

@@ -74,6 +74,11 @@ public sealed class MainLooper : SynchronizationContext
             System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(error);
     }
 
+    /// <summary>
+    /// The async operations started on the main thread that have not ended.
+    /// </summary>
+    public int Operations => Volatile.Read(ref _operations);
+
     public override void OperationStarted() => Interlocked.Increment(ref _operations);
 
     public override void OperationCompleted() => Interlocked.Decrement(ref _operations);
@@ -81,8 +86,8 @@ public sealed class MainLooper : SynchronizationContext
     public override SynchronizationContext CreateCopy() => this;
 
     /// <summary>
-    /// Waits until no work is queued and every operation started on the main thread has ended or
-    /// waits on the user (one an open popup). Returns false when the timeout passes first.
+    /// Waits until no work is queued and no more operations are open than those that wait on the
+    /// user. Returns false when the timeout passes first.
     /// </summary>
     public bool WaitIdle(Func<int> waitingOnUser, TimeSpan timeout)
     {
@@ -91,7 +96,7 @@ public sealed class MainLooper : SynchronizationContext
         while (DateTime.UtcNow < deadline)
         {
             var idle = Volatile.Read(ref _queued) == 0
-                && Volatile.Read(ref _operations) <= waitingOnUser()
+                && Operations <= waitingOnUser()
                 && ThreadPool.PendingWorkItemCount == 0;
             quiet = idle ? quiet + 1 : 0;
             if (quiet >= 3)

@@ -2,6 +2,7 @@
 // whose task ends with the result given to Close.
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
+using StandIns;
 
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/dotnet/2022/maui/toolkit", "CommunityToolkit.Maui.Views")]
 
@@ -19,11 +20,18 @@ namespace CommunityToolkit.Maui.Views
     {
         internal TaskCompletionSource<object?> Result { get; } = new();
 
+        /// <summary>
+        /// The main thread's open operations once the popup is up, which then wait on the user;
+        /// -1 until the work that showed it has returned.
+        /// </summary>
+        internal int OperationsWaiting { get; set; } = -1;
+
         public bool CanBeDismissedByTappingOutsideOfPopup { get; set; } = true;
 
         public void Close(object? result = null)
         {
-            PopupExtensions.Shown.Remove(this);
+            lock (PopupExtensions.Shown)
+                PopupExtensions.Shown.Remove(this);
             Result.TrySetResult(result);
         }
     }
@@ -33,14 +41,23 @@ namespace CommunityToolkit.Maui.Views
         internal static readonly List<Popup> Shown = new();
 
         /// <summary>
-        /// The popups on screen, the newest last.
+        /// The popup on top of the screen, if any.
         /// </summary>
-        public static IReadOnlyList<Popup> OpenPopups => Shown;
+        public static Popup? Newest
+        {
+            get
+            {
+                lock (Shown)
+                    return Shown.LastOrDefault();
+            }
+        }
 
         public static Task<object?> ShowPopupAsync(this Page page, Popup popup)
         {
             popup.Parent = page;
-            Shown.Add(popup);
+            lock (Shown)
+                Shown.Add(popup);
+            AndroidSystem.Looper.Post(() => popup.OperationsWaiting = AndroidSystem.Looper.Operations);
             return popup.Result.Task;
         }
     }

@@ -107,6 +107,9 @@ public class ActivityTrackingService : Service
             // Midnight energy report event id: 587
             _scheduleService?.ScheduleAlarm<MidnightReportReceiver>(587, TimeExtensions.GetTimeUntilMidnight()+TimeSpan.FromMinutes(10));
 
+            // Health check event id: 731, in two hours; each check schedules the next
+            _scheduleService?.ScheduleAlarm<HealthCheckReceiver>(731, TimeSpan.FromHours(2));
+
             IsRunning = true;
         }
         catch(Exception ex)
