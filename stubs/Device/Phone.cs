@@ -163,14 +163,12 @@ public sealed class Phone : IDisposable
     private static Switch? RowSwitch(Label label) => ((IVisualTreeElement)label.Parent).GetVisualChildren().OfType<Switch>().FirstOrDefault();
 
     /// <summary>
-    /// Clears the entry with that placeholder and types the text into it, a key at a time.
+    /// Puts the text into the entry with that placeholder.
     /// </summary>
     public void Type(string placeholder, string text)
     {
         var entry = Find<Entry>(v => v is Entry e && e.Placeholder == placeholder, $"entry \"{placeholder}\"");
-        Act(() => entry.Text = "");
-        foreach (var key in text)
-            Act(() => entry.Text += key);
+        Act(() => entry.Text = text);
     }
 
     /// <summary>

@@ -51,6 +51,7 @@ public static class AndroidSystem
         Alarms.Clear();
         Shown.Clear();
         Channels.Clear();
+        PopupExtensions.Shown.Clear();
         ApplicationContext = null;
         CurrentActivity = null;
         Looper = new MainLooper();
@@ -262,12 +263,13 @@ public static class AndroidSystem
     public static string Status()
     {
         var text = new StringBuilder();
+        // Alarm times show rounded to the minute.
         Looper.Run(() =>
         {
             text.AppendLine("services: " + string.Join(", ", Running.Keys.Select(t => t.Name + (Foreground.ContainsKey(t) ? " (foreground)" : ""))));
             text.AppendLine("sensor listeners: " + string.Join(", ", Listeners.Select(l => $"{l.Listener.GetType().Name} on {l.Sensor.Name}")));
             text.AppendLine("alarms: " + string.Join(", ", Alarms.OrderBy(a => a.Value.Trigger).Select(a =>
-                $"{a.Key.Receiver.Name} #{a.Key.RequestCode} at {DateTimeOffset.FromUnixTimeMilliseconds(a.Value.Trigger).LocalDateTime:yyyy-MM-dd HH:mm}")));
+                $"{a.Key.Receiver.Name} #{a.Key.RequestCode} at {DateTimeOffset.FromUnixTimeMilliseconds(a.Value.Trigger + 30_000).LocalDateTime:yyyy-MM-dd HH:mm}")));
             text.AppendLine("notification channels: " + string.Join(", ", Channels.Keys));
             text.Append("notifications: " + string.Join(", ", Shown.Select(n => $"#{n.Key} {n.Value}")));
         });

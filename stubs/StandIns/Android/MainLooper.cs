@@ -41,10 +41,20 @@ public sealed class MainLooper : SynchronizationContext
         }
     }
 
+    /// <summary>
+    /// Work posted after the main thread has ended is dropped, as the app's process is gone.
+    /// </summary>
     public override void Post(SendOrPostCallback d, object? state)
     {
         Interlocked.Increment(ref _queued);
-        _queue.Add((d, state));
+        try
+        {
+            _queue.Add((d, state));
+        }
+        catch (InvalidOperationException)
+        {
+            Interlocked.Decrement(ref _queued);
+        }
     }
 
     public override void Send(SendOrPostCallback d, object? state) => Run(() => d(state));
