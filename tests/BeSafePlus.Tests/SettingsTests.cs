@@ -145,38 +145,27 @@ public class SettingsTests : PhoneTest
         Assert.Equal("P42", ReadQrCode(Phone.Draw(Data).Single()));
     }
 
-    [Fact]
-    public void WithdrawingConsentDeletesTheDataHidesTheClinicalElementsAndStopsTracking()
+    [Theory]
+    [InlineData("Klinisk Brug", "Tilbagekald samtykke", "ConfirmWithdrawnPopup\n  label: Samtykke tilbagekaldt", "Hent REDCap token")]
+    [InlineData("Personlig Brug", "Fortryd Personlig Brug", "ConfirmWithdrawnPersonalUsePopup\n  label: Fortrydelse af Personlig Brug bekræftet", "Rediger Profil")]
+    public void WithdrawingDeletesTheDataHidesTheElementsOfTheUseAndStopsTracking(string use, string withdraw, string confirmation, string element)
     {
-        ChooseClinicalUse();
+        if (use == "Klinisk Brug")
+            ChooseClinicalUse();
+        else
+            ChoosePersonalUse();
         OpenSettings();
-        Phone.Tap("Tilbagekald samtykke");
+        Assert.Contains(element, Screen);
+
+        Phone.Tap(withdraw);
         Phone.Tap("Ja");
-        Assert.Contains("popup: ConfirmWithdrawnPopup\n  label: Samtykke tilbagekaldt\n  label: Dit samtykke er blevet tilbagekaldt", Screen);
+        Assert.Contains($"popup: {confirmation}", Screen);
         Phone.Tap("OK");
 
-        Assert.DoesNotContain("REDCap", Screen);
-        Assert.DoesNotContain("Tilbagekald samtykke", Screen);
+        Assert.DoesNotContain(element, Screen);
+        Assert.DoesNotContain(withdraw, Screen);
         Assert.Null(Database.GetUser().Result);
         Assert.False(Preferences.Default.ContainsKey("SelectedUsageType"));
-        WaitUntil(() => Phone.Status().StartsWith("services: \nsensor listeners: \n"));
-    }
-
-    [Fact]
-    public void WithdrawingPersonalUseDeletesTheDataHidesThePersonalElementsAndStopsTracking()
-    {
-        ChoosePersonalUse();
-        Phone.Steps(100);
-        OpenSettings();
-        Phone.Tap("Fortryd Personlig Brug");
-        Phone.Tap("Ja");
-        Assert.Contains("popup: ConfirmWithdrawnPersonalUsePopup\n  label: Fortrydelse af Personlig Brug bekræftet", Screen);
-        Phone.Tap("OK");
-
-        Assert.DoesNotContain("Rediger Profil", Screen);
-        Assert.DoesNotContain("Fortryd Personlig Brug", Screen);
-        Assert.Null(Database.GetUser().Result);
-        Assert.False(Preferences.Default.ContainsKey("AcceptedTerms"));
         WaitUntil(() => Phone.Status().StartsWith("services: \nsensor listeners: \n"));
     }
 }

@@ -57,19 +57,23 @@ public class TrackingTests : PhoneTest
         WaitUntil(() => Database.GetTodaysActivity().Result.Count == 1);
         Assert.Equal(nameof(UserActivityState.Stationary), Database.GetTodaysActivity().Result[0].UserActivityLevel);
 
-        // Shaken to and fro: magnitudes of about 4.5, between 1.592 and 15.3, are active.
-        for (var i = 0; i < 5; i++)
+        // Moved to and fro: magnitudes of about 0.9, between 0.0592 and 1.592, are phone in use,
+        // and of about 4.5, between 1.592 and 15.3, active.
+        foreach (var (swing, records) in new[] { (1f, 2), (5f, 3) })
         {
-            Phone.Move(5, 0, 0);
-            Phone.Move(-5, 0, 0);
+            for (var i = 0; i < 5; i++)
+            {
+                Phone.Move(swing, 0, 0);
+                Phone.Move(-swing, 0, 0);
+            }
+            WaitUntil(() => Database.GetTodaysActivity().Result.Count == records);
         }
-        WaitUntil(() => Database.GetTodaysActivity().Result.Count == 2);
 
         // Magnitudes of 15.3 and more count for no state.
         Phone.Move(0, 0, 1000, 10);
         Thread.Sleep(200);
         Assert.Equal(
-            [nameof(UserActivityState.Stationary), nameof(UserActivityState.Active)],
+            [nameof(UserActivityState.Stationary), nameof(UserActivityState.PhoneInUse), nameof(UserActivityState.Active)],
             Database.GetTodaysActivity().Result.Select(a => a.UserActivityLevel));
     }
 
