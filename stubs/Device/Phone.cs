@@ -53,7 +53,8 @@ public sealed class Phone : IDisposable
     }
 
     /// <summary>
-    /// The open popup, else the current page, then the flyout, the theme and the navigation bar.
+    /// The current page, then the visible controls of the open popup, else of the page, then the
+    /// flyout, the theme and the navigation bar.
     /// </summary>
     public string Screen() => OnMain(() =>
     {
@@ -68,7 +69,7 @@ public sealed class Phone : IDisposable
         text.AppendLine("flyout: " + string.Join(" | ", flyout.Select(i => i.Title)));
         foreach (var element in Visible((Element)Shell.FlyoutFooter))
             text.AppendLine("  " + Describe(element));
-        var bar = AndroidSystem.CurrentActivity?.Window?.NavigationBarColor;
+        var bar = Platform.CurrentActivity?.Window?.NavigationBarColor;
         text.Append($"theme: {Application.Current!.UserAppTheme}, navigation bar: {bar?.ToString() ?? "default"}");
         return text.ToString();
     });

@@ -33,8 +33,6 @@ public static class AndroidSystem
 
     internal static Context? ApplicationContext { get; private set; }
 
-    public static Activity? CurrentActivity { get; private set; }
-
     /// <summary>
     /// Powers the phone on with the app installed and its storage in dataDirectory. The app's home
     /// folder, with its Documents folder, is its data folder, as on Android.
@@ -53,7 +51,6 @@ public static class AndroidSystem
         Channels.Clear();
         PopupExtensions.Shown.Clear();
         ApplicationContext = null;
-        CurrentActivity = null;
         Looper = new MainLooper();
     }
 
@@ -72,7 +69,6 @@ public static class AndroidSystem
             ApplicationContext = application;
             application.OnCreate();
             var activity = (Activity)Activator.CreateInstance(activityType)!;
-            CurrentActivity = activity;
             activity.PerformCreate(null);
             Looper.Post(activity.PerformResume);
         });

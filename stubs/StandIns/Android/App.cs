@@ -95,7 +95,6 @@ public enum StartCommandFlags
 /// </summary>
 public sealed class Notification
 {
-    internal string? ChannelId;
     internal string? Title;
     internal string? Text;
 

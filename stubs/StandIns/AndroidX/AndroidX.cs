@@ -10,13 +10,15 @@ namespace AndroidX.Core.App
     {
         public const int PriorityHigh = 1;
 
+        /// <summary>
+        /// The channel is not needed below Android 8.
+        /// </summary>
         public sealed class Builder
         {
-            private readonly Notification _notification;
+            private readonly Notification _notification = new();
 
             public Builder(Context context, string channelId)
             {
-                _notification = new Notification { ChannelId = channelId };
             }
 
             public Builder SetContentTitle(string? title)
