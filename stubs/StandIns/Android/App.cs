@@ -11,10 +11,6 @@ namespace Android.App;
 
 public class Application : Context
 {
-    public Application()
-    {
-    }
-
     public Application(IntPtr javaReference, JniHandleOwnership transfer)
     {
     }

@@ -44,15 +44,12 @@ namespace Android.Content
 
         public string? Action { get; set; }
 
-        public ActivityFlags Flags { get; private set; }
-
         internal Type? Target { get; }
 
-        public Intent SetFlags(ActivityFlags flags)
-        {
-            Flags = flags;
-            return this;
-        }
+        /// <summary>
+        /// The phone keeps no activity stack, so the flags change nothing.
+        /// </summary>
+        public Intent SetFlags(ActivityFlags flags) => this;
     }
 
     [Flags]
