@@ -108,6 +108,18 @@ public class TrackingTests : PhoneTest
     }
 
     [Fact]
+    public void HealthCheckFindsARunningServiceRunning()
+    {
+        ChoosePersonalUse();
+
+        Phone.Fire("HealthCheckReceiver");
+
+        Assert.Contains("D/ServiceHealthCheck: Activity service is still running", Output);
+        Assert.DoesNotContain("was not running", Output);
+        Assert.Contains("services: ActivityTrackingService (foreground)\n", Phone.Status());
+    }
+
+    [Fact]
     public void BootCompletedReachesBootReceiverWhichStartsNothingOnThisPhone()
     {
         Assert.Equal(["BootReceiver"], Phone.Boot());

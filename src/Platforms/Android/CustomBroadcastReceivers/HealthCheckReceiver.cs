@@ -28,10 +28,9 @@ public class HealthCheckReceiver : BroadcastReceiver
         {
             // Checks service is running
             var activityManager = context?.GetSystemService(Context.ActivityService) as ActivityManager;
-            // Any() is true when at least one listed service has a class name equal to the short
-            // type name.
+            // Any() is true when at least one listed service's full class name ends in the type name.
             var services = activityManager?.GetRunningServices(int.MaxValue);
-            var isRunning = services?.Any(s => s.Service?.ClassName == typeof(ActivityTrackingService).Name);
+            var isRunning = services?.Any(s => s.Service?.ClassName?.EndsWith("." + typeof(ActivityTrackingService).Name) == true);
 
             // A null result means the activity manager or the service list was unavailable, so the
             // state is left unknown and nothing is restarted.
