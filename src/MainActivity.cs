@@ -92,8 +92,10 @@ public class MainActivity : MauiAppCompatActivity
     private string[] CheckPermissions()
     {
         // Only the permissions not yet granted are returned, so an empty array means tracking can
-        // start at once.
-        return RequiredPermissions.Where(permission => CheckSelfPermission(permission) != Permission.Granted).ToArray();
+        // start at once. The notification permission exists from API 33; before that it is never
+        // granted, so it is not asked for.
+        return RequiredPermissions.Where(permission => (permission != Android.Manifest.Permission.PostNotifications || OperatingSystem.IsAndroidVersionAtLeast(33))
+            && CheckSelfPermission(permission) != Permission.Granted).ToArray();
     }
 
     private void RequestPermissions(string[] permissions)

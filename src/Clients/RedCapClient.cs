@@ -87,7 +87,7 @@ public class RedCapClient : IRedCapClient
         var data = new JsonArray();
         data.Add(report);
 
-        var client = new RestClient();
+        using var client = new RestClient();
         var request = new RestRequest(uri, Method.Post);
 
         request.AddHeader("Content-Type", "application/x-www-form-urlencoded");

@@ -52,6 +52,12 @@ namespace BeSafePlus.Services
                     .OrderBy(a => a.Time)
                     .ToList();
 
+                // Filter out recordings from today.
+                var activityDtos = ActivityLevelDto.ConvertToDtoList(activityLevels)
+                    .Where(dto => dto.Time.Date != DateTime.Now.Date)
+                    .OrderBy(dto => dto.Time)
+                    .ToList();
+
                 // Get step count and user info
                 var stepCountEntity = await _localDatabase.GetStepCountByDate(DateTime.Now.AddDays(-1));
                 var steps = stepCountEntity?.Steps;
@@ -60,16 +66,10 @@ namespace BeSafePlus.Services
                 var id = user?.Id;
                 var userAltId = user?.AltId;
 
-                // Fewer than three records yields no report and leaves the stored records
-                // untouched for the next run.
-                if (activityLevels != null && activityLevels.Count >= 3)
+                // Fewer than three records, or fewer than two from before today, yields no report
+                // and leaves the stored records untouched for the next run.
+                if (activityLevels != null && activityLevels.Count >= 3 && activityDtos.Count >= 2)
                 {
-                    // Filter out recordings from today.
-                    var activityDtos = ActivityLevelDto.ConvertToDtoList(activityLevels)
-                        .Where(dto => dto.Time.Date != DateTime.Now.Date)
-                        .OrderBy(dto => dto.Time)
-                        .ToList();
-
                     // Process consecutive activity levels to accumulate time of each state
                     var prev = activityDtos.First();
                     var curr = activityDtos.Skip(1).First();
@@ -136,10 +136,12 @@ namespace BeSafePlus.Services
                         stepsReport,
                         Errors);
 
-                    // Clear the activity records
+                    // Clear the activity records, keeping the last reported one and those from today
                     await _localDatabase.FlushActivityLevel();
                     var finalRecord = activityDtos.Last();
                     await _localDatabase.SaveActivityLevel(finalRecord.ActivityState, finalRecord.Time);
+                    foreach (var todays in ActivityLevelDto.ConvertToDtoList(activityLevels).Where(dto => dto.Time.Date == DateTime.Now.Date))
+                        await _localDatabase.SaveActivityLevel(todays.ActivityState, todays.Time);
 
                     activityLevels = null;
                     finalRecord = null;

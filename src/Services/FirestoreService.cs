@@ -18,7 +18,7 @@ namespace BeSafePlus.Services
             if (db == null)
             {
                 // Read the JSON file as a string from Resources/Raw
-                var admin_sdk_string_reader = new StreamReader(await FileSystem.OpenAppPackageFileAsync("admin-sdk.json"));
+                using var admin_sdk_string_reader = new StreamReader(await FileSystem.OpenAppPackageFileAsync("admin-sdk.json"));
                 var jsonContent = admin_sdk_string_reader.ReadToEnd();
 
                 // Initialize FirestoreDb with JSON credentials string

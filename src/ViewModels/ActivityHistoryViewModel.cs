@@ -85,11 +85,11 @@ namespace BeSafePlus.ViewModels
                 // Today is matched by parsing the stored "yyyy-MM-dd" string, so every entry must
                 // keep a parseable Date.
                 var weekStepData = WeeklyStepData.FirstOrDefault(data => DateTime.Parse(data.Date).Date == today);
-                if (weekStepData == null)
+                if (weekStepData == null && _currentWeekOffset == 0)
                 {
                     WeeklyStepData.Add(new StepCount { Date = today.ToString("yyyy-MM-dd"), Steps = steps });
                 }
-                else if (weekStepData.Steps != steps)
+                else if (weekStepData != null && weekStepData.Steps != steps)
                 {
                     weekStepData.Steps = steps;
                 }
@@ -99,24 +99,25 @@ namespace BeSafePlus.ViewModels
                     // bound chart still redraws.
                     OnPropertyChanged(nameof(WeeklyStepData));
                 }
-                // The week total is re-summed from the list, so a week in the past keeps its own
-                // total and gains today's entry only if today is missing from it.
+                // The week total is re-summed from the list; a week in the past gains no entry for
+                // today, so it keeps its own total.
                 TotalStepsThisWeek = WeeklyStepData.Sum(data => data.Steps);
 
                 var monthStepData = MonthlyStepData.FirstOrDefault(data => DateTime.Parse(data.Date).Date == today);
-                if (monthStepData == null)
+                if (monthStepData == null && _currentMonthOffset == 0)
                 {
                     monthStepData = new StepCount { Date = today.ToString("yyyy-MM-dd"), Steps = steps };
                     MonthlyStepData.Add(monthStepData);
                 }
-                else
+                else if (monthStepData != null)
                 {
                     monthStepData.Steps = steps;
                 }
 
-                // Only entries inside the calendar month of today count, e.g. for 15 March, 1
-                // March to 31 March, even if the list holds another month.
-                var firstDayOfMonth = new DateTime(today.Year, today.Month, 1);
+                // Only entries inside the displayed calendar month count, e.g. for 15 March, 1
+                // March to 31 March, so a month in the past keeps its own total.
+                var displayedMonthDate = today.AddMonths(_currentMonthOffset);
+                var firstDayOfMonth = new DateTime(displayedMonthDate.Year, displayedMonthDate.Month, 1);
                 var lastDayOfMonth = firstDayOfMonth.AddMonths(1).AddDays(-1);
                 TotalStepsThisMonth = MonthlyStepData
                     .Where(data => DateTime.Parse(data.Date) >= firstDayOfMonth && DateTime.Parse(data.Date) <= lastDayOfMonth)

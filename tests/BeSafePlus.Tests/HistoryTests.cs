@@ -48,6 +48,17 @@ public class HistoryTests : PhoneTest
             var x = bars.Width * (2 * day + 1) / 14;
             Assert.Contains(SKColor.Parse(colours[day - 1]), Enumerable.Range(0, bars.Height).Select(y => bars.GetPixel(x, y)));
         }
+
+        // Steps counted while a past week is shown leave its days and total alone; six weeks
+        // back, its month is past too and keeps its total.
+        Phone.Steps(1600);
+        Assert.Contains("label: Samlet Skridt i denne Uge:\n  label: 17500", Screen);
+        Assert.Contains($"label: Samlet Skridt i denne Måned:\n  label: {monthSteps + (DateTime.Today.Month == month ? 200 : 0)}", Screen);
+        for (var i = 0; i < 5; i++)
+            Phone.Tap("Forrige uge");
+        var totals = Screen[Screen.IndexOf("label: Samlet Skridt i denne Uge")..];
+        Phone.Steps(1700);
+        Assert.Equal(totals, Screen[Screen.IndexOf("label: Samlet Skridt i denne Uge")..]);
     }
 
     [Fact]

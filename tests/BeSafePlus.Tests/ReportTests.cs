@@ -142,19 +142,21 @@ public class ReportTests : PhoneTest
         Assert.Equal((33.3, 33.3, 33.3), ((double)context["activePercentage"]!, (double)context["phoneInUsePercentage"]!, (double)context["stationaryPercentage"]!));
     }
 
-    [Fact]
-    public void FewerThanThreeRecordsSendNoReport()
+    [Theory]
+    [InlineData(6.0, 12.0)]
+    // Three records, but only one of them from before today.
+    [InlineData(-2.0, 24.0, 24.1)]
+    public void FewerThanThreeRecordsOrTwoBeforeTodaySendNoReport(params double[] hours)
     {
         using var redCap = new RedCapStandIn();
-        StoreActivity($"{RedCapStandIn.Token}::{redCap.Url}",
-            (Yesterday.AddHours(6), UserActivityState.Stationary),
-            (Yesterday.AddHours(12), UserActivityState.Active));
+        StoreActivity($"{RedCapStandIn.Token}::{redCap.Url}", hours.Select((h, i) => (Yesterday.AddHours(h), (UserActivityState)(i % 3))).ToArray());
 
         Phone.Fire("MidnightReportReceiver");
 
         Assert.Contains("Nothing to report", Output);
         Assert.Empty(redCap.Records);
-        Assert.Equal(2, Database.GetTodaysActivity().Result.Count);
+        Assert.Equal(hours.Length, Database.GetTodaysActivity().Result.Count);
+        Assert.Contains("MidnightReportReceiver #587", Phone.Status());
     }
 
     [Fact]

@@ -167,5 +167,7 @@ public class SettingsTests : PhoneTest
         Assert.Null(Database.GetUser().Result);
         Assert.False(Preferences.Default.ContainsKey("SelectedUsageType"));
         WaitUntil(() => Phone.Status().StartsWith("services: \nsensor listeners: \n"));
+        // No health check is left to start tracking again.
+        Assert.DoesNotContain("HealthCheckReceiver", Phone.Status());
     }
 }

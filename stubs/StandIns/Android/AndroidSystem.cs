@@ -178,6 +178,8 @@ public static class AndroidSystem
     internal static void SetAlarm(long triggerAtMillis, PendingIntent operation) =>
         Alarms[(operation.Intent.Target!, operation.RequestCode)] = (triggerAtMillis, operation);
 
+    internal static void CancelAlarm(PendingIntent operation) => Alarms.Remove((operation.Intent.Target!, operation.RequestCode));
+
     /// <summary>
     /// The scheduled alarm of the receiver with that name goes off now; false when none is set.
     /// </summary>

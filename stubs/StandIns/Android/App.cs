@@ -148,15 +148,17 @@ public enum PendingIntentFlags
 public sealed class AlarmManager
 {
     /// <summary>
-    /// Below Android 12 exact alarms need no permission.
+    /// Added in Android 12 (API 31), so this Android 7.1 phone lacks it, as the binding finds.
     /// </summary>
-    public bool CanScheduleExactAlarms() => true;
+    public bool CanScheduleExactAlarms() => throw new Java.Lang.NoSuchMethodError("canScheduleExactAlarms");
 
     public void SetExactAndAllowWhileIdle(AlarmType type, long triggerAtMillis, PendingIntent operation) =>
         AndroidSystem.SetAlarm(triggerAtMillis, operation);
 
     public void SetAndAllowWhileIdle(AlarmType type, long triggerAtMillis, PendingIntent operation) =>
         AndroidSystem.SetAlarm(triggerAtMillis, operation);
+
+    public void Cancel(PendingIntent operation) => AndroidSystem.CancelAlarm(operation);
 }
 
 public enum AlarmType

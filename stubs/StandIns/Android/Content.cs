@@ -16,7 +16,10 @@ namespace Android.Content
 
         public ComponentName? StartService(Intent service) => AndroidSystem.StartService(service);
 
-        public ComponentName? StartForegroundService(Intent service) => AndroidSystem.StartService(service);
+        /// <summary>
+        /// Added in Android 8 (API 26), so this Android 7.1 phone lacks it, as the binding finds.
+        /// </summary>
+        public ComponentName? StartForegroundService(Intent service) => throw new Java.Lang.NoSuchMethodError("startForegroundService");
 
         public bool StopService(Intent name) => AndroidSystem.StopService(name.Target!);
 

@@ -4,6 +4,13 @@ namespace Java.Lang
     public class Object
     {
     }
+
+    /// <summary>
+    /// Thrown where the app calls a method this phone's Android version does not have.
+    /// </summary>
+    public class NoSuchMethodError(string message) : Exception(message)
+    {
+    }
 }
 
 namespace Java.Time

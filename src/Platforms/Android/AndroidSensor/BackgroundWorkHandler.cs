@@ -1,5 +1,6 @@
 using Android.App;
 using Android.Content;
+using BeSafePlus.Platforms.Android.CustomBroadcastReceivers;
 using BeSafePlus.Sensors;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
@@ -22,6 +23,11 @@ namespace BeSafePlus.Platforms.Android.AndroidSensor
 			var context = global::Android.App.Application.Context;
             var activityServiceIntent = new Intent(context, typeof(ActivityTrackingService));
             context.StopService(activityServiceIntent);
+
+            // The health check alarm (id 731) is cancelled too, or its next check would start the
+            // service again; the service schedules it anew when it starts.
+            var healthCheckIntent = PendingIntent.GetBroadcast(context, 731, new Intent(context, typeof(HealthCheckReceiver)), PendingIntentFlags.Immutable)!;
+            (context.GetSystemService(Context.AlarmService) as AlarmManager)?.Cancel(healthCheckIntent);
         }
     }
 }

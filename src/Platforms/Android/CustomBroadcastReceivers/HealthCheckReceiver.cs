@@ -45,7 +45,12 @@ public class HealthCheckReceiver : BroadcastReceiver
                     if (context is not null)
                     {
                         var i = new Intent(context, typeof(ActivityTrackingService));
-                        context.StartForegroundService(i);
+                        // The foreground start call only exists from API 26; older versions use
+                        // StartService.
+                        if (OperatingSystem.IsAndroidVersionAtLeast(26))
+                            context.StartForegroundService(i);
+                        else
+                            context.StartService(i);
                         Log.Warn("ServiceHealthCheck", "ActivityTrackingService started sucessfully");
                     }
                 }

@@ -40,8 +40,9 @@ public class BeSafeScheduleService : IScheduleService
             if (pendingIntent is not null)
             {
                 // Without exact-alarm permission the inexact call is used, so the system may
-                // deliver later than requested.
-                if (alarmManager.CanScheduleExactAlarms())
+                // deliver later than requested. Below API 31 exact alarms need no permission, and
+                // the check does not exist there.
+                if (!OperatingSystem.IsAndroidVersionAtLeast(31) || alarmManager.CanScheduleExactAlarms())
                 {
                     alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, triggerTime, pendingIntent);
                 }
