@@ -4,6 +4,7 @@ using Android.Content.PM;
 using Android.OS;
 using BeSafePlus.Database;
 using BeSafePlus.Messages;
+using BeSafePlus.Platforms.Android;
 using BeSafePlus.Platforms.Android.AndroidSensor;
 using BeSafePlus.Platforms.Android.Scheduling;
 using BeSafePlus.Platforms.Android.UI;
@@ -25,7 +26,7 @@ public class MainActivity : MauiAppCompatActivity
     private readonly ILocalDatabase? _localDatabase;
     // This code must match the one checked in OnRequestPermissionsResult, or granted permissions
     // never start the service.
-    private const int ActivityPermissionRequestCode = 1234;
+    private const int ActivityPermissionRequestCode = AndroidRequestCodes.ActivityRecoqnition;
 
     public MainActivity()
     {

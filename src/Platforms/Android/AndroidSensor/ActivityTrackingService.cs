@@ -102,13 +102,13 @@ public class ActivityTrackingService : Service
             _activityTrackingSensor?.Start();
              
             // Midnight reset event id: 921
-            _scheduleService?.ScheduleAlarm<MidnightResetReceiver>(921, TimeExtensions.GetTimeUntilMidnight());
+            _scheduleService?.ScheduleAlarm<MidnightResetReceiver>(AndroidRequestCodes.MidnightReset, TimeExtensions.GetTimeUntilMidnight());
 
             // Midnight energy report event id: 587
-            _scheduleService?.ScheduleAlarm<MidnightReportReceiver>(587, TimeExtensions.GetTimeUntilMidnight()+TimeSpan.FromMinutes(10));
+            _scheduleService?.ScheduleAlarm<MidnightReportReceiver>(AndroidRequestCodes.MidnightReport, TimeExtensions.GetTimeUntilMidnight()+TimeSpan.FromMinutes(10));
 
             // Health check event id: 731, in two hours; each check schedules the next
-            _scheduleService?.ScheduleAlarm<HealthCheckReceiver>(731, TimeSpan.FromHours(2));
+            _scheduleService?.ScheduleAlarm<HealthCheckReceiver>(AndroidRequestCodes.HealthCheck, TimeSpan.FromHours(2));
 
             IsRunning = true;
         }

@@ -26,7 +26,7 @@ namespace BeSafePlus.Platforms.Android.AndroidSensor
 
             // The health check alarm (id 731) is cancelled too, or its next check would start the
             // service again; the service schedules it anew when it starts.
-            var healthCheckIntent = PendingIntent.GetBroadcast(context, 731, new Intent(context, typeof(HealthCheckReceiver)), PendingIntentFlags.Immutable)!;
+            var healthCheckIntent = PendingIntent.GetBroadcast(context, AndroidRequestCodes.HealthCheck, new Intent(context, typeof(HealthCheckReceiver)), PendingIntentFlags.Immutable)!;
             (context.GetSystemService(Context.AlarmService) as AlarmManager)?.Cancel(healthCheckIntent);
         }
     }

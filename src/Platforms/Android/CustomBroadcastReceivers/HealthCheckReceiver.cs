@@ -87,6 +87,6 @@ public class HealthCheckReceiver : BroadcastReceiver
 
         // Schedules healthcheck in 2 hours
         // Health check receiver id: 731
-        IPlatformApplication.Current?.Services.GetService<IScheduleService>()?.ScheduleAlarm<HealthCheckReceiver>(731, TimeSpan.FromHours(2));
+        IPlatformApplication.Current?.Services.GetService<IScheduleService>()?.ScheduleAlarm<HealthCheckReceiver>(AndroidRequestCodes.HealthCheck, TimeSpan.FromHours(2));
     }
 }

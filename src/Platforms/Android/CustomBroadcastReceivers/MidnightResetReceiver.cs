@@ -46,7 +46,7 @@ public class MidnightResetReceiver : BroadcastReceiver
             await activitySensor.ResetDailySteps();
             // Sets the next reset only after a reset that did not throw, using the same id 921 so
             // the earlier alarm is replaced.
-            scheduleService.ScheduleAlarm<MidnightResetReceiver>(921, TimeExtensions.GetTimeUntilMidnight());
+            scheduleService.ScheduleAlarm<MidnightResetReceiver>(AndroidRequestCodes.MidnightReset, TimeExtensions.GetTimeUntilMidnight());
         }
         else
         {

@@ -51,7 +51,7 @@ namespace BeSafePlus.Platforms.Android.Workers
                     Log.Info("BeSafeReportWorker", $"Report was written and send to database. Elapsed: {stopwatch.ElapsedMilliseconds}. Attempt: {RunAttemptCount}");
 
                     //Re-schedule the midnight report alarm
-                    scheduleService.ScheduleAlarm<MidnightReportReceiver>(587, TimeExtensions.GetTimeUntilMidnight() + TimeSpan.FromMinutes(5));
+                    scheduleService.ScheduleAlarm<MidnightReportReceiver>(AndroidRequestCodes.MidnightReport, TimeExtensions.GetTimeUntilMidnight() + TimeSpan.FromMinutes(5));
                     return Result.InvokeSuccess();
                 }
             }
