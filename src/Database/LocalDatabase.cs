@@ -177,14 +177,14 @@ namespace BeSafePlus.Database
             // if yesterday was null, default to 5000 steps.
             var newStepGoal = previousCount?.StepGoal != null ? previousCount.StepGoal.Value : 5000;
 
-            var ok = new StepCount
+            var newStepCount = new StepCount
             {
                 Date = dateString,
                 Steps = steps,
                 StepGoal = newStepGoal,
             };
             // InsertAsync returns the rows inserted (1), not the new row's key.
-            return await _connection.InsertAsync(ok);
+            return await _connection.InsertAsync(newStepCount);
         }
 
         /**

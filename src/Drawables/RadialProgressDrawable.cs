@@ -37,9 +37,9 @@ namespace BeSafePlus.Drawables
 
         private void OnPaintSurface(object? sender, SKPaintSurfaceEventArgs e)
         {
-            var bitmap = e.Surface.Canvas;
-            bitmap.Save();
-            bitmap.Clear(SKColors.Transparent);
+            var canvas = e.Surface.Canvas;
+            canvas.Save();
+            canvas.Clear(SKColors.Transparent);
 
             var width = e.Info.Width;
             var height = e.Info.Height;
@@ -55,7 +55,7 @@ namespace BeSafePlus.Drawables
                 paint.IsAntialias = true;
                 paint.StrokeWidth = 30;
                 paint.Style = SKPaintStyle.Stroke;
-                bitmap.DrawCircle(center, radius, paint);
+                canvas.DrawCircle(center, radius, paint);
             }
 
             // Draw progress arc (blue)
@@ -71,9 +71,9 @@ namespace BeSafePlus.Drawables
                 float sweepAngle = 360 * Progress;
 
                 // -90 starts the arc at twelve o'clock.
-                bitmap.DrawArc(new SKRect(center.X - radius, center.Y - radius, center.X + radius, center.Y + radius), -90, sweepAngle, false, paint);
+                canvas.DrawArc(new SKRect(center.X - radius, center.Y - radius, center.X + radius, center.Y + radius), -90, sweepAngle, false, paint);
             }
-            bitmap.Restore();
+            canvas.Restore();
         }
     }
 }

@@ -60,9 +60,9 @@ namespace BeSafePlus.Sensors
 
             SetThresholds();
 
-            var _services = IPlatformApplication.Current?.Services;
+            var services = IPlatformApplication.Current?.Services;
 
-            IReportService? reportService = _services?.GetService<IReportService>();
+            IReportService? reportService = services?.GetService<IReportService>();
 
             _reportService = reportService;
         }

@@ -12,14 +12,14 @@ namespace BeSafePlus.Platforms.Android.UI
         public void ApplyTheme(bool isDarkMode)
         {
             var window = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity?.Window;
-            var darkGreyColor = global::Android.Graphics.Color.Black;
+            var blackColor = global::Android.Graphics.Color.Black;
             var customColorHex = "#F3F6F4";
             var customColor = global::Android.Graphics.Color.ParseColor(customColorHex);
 
             // Navigation bar colour needs API 21 or newer.
             if (window != null && (int)global::Android.OS.Build.VERSION.SdkInt >= 21)
             {
-                var colorToSet = isDarkMode ? darkGreyColor : customColor;
+                var colorToSet = isDarkMode ? blackColor : customColor;
                 window.SetNavigationBarColor(colorToSet);
 
                 if ((int)global::Android.OS.Build.VERSION.SdkInt >= 30)

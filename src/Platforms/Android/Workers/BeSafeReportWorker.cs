@@ -33,9 +33,9 @@ namespace BeSafePlus.Platforms.Android.Workers
             var stopwatch = new Stopwatch();
             stopwatch.Start();
 
-            var _services = IPlatformApplication.Current?.Services;
-            IReportService? reportService = _services?.GetService<IReportService>();
-            IScheduleService? scheduleService = _services?.GetService<IScheduleService>();
+            var services = IPlatformApplication.Current?.Services;
+            IReportService? reportService = services?.GetService<IReportService>();
+            IScheduleService? scheduleService = services?.GetService<IScheduleService>();
 
             try
             {
