@@ -63,7 +63,7 @@ public partial class SettingsPage : ContentPage
             }
             else
             {
-                UserIdLabel.Text = string.Join(" ", user.AltId.ToString().ToCharArray());
+                UserIdLabel.Text = string.Join(" ", user.AltId.ToCharArray());
                 userBarcode.Value = user.AltId ?? "";
             }
         }

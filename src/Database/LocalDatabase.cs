@@ -104,8 +104,7 @@ namespace BeSafePlus.Database
 
         public async Task<User?> GetUser()
         {
-            var user = await _connection.Table<User>().FirstOrDefaultAsync();
-            return user;
+            return await _connection.Table<User>().FirstOrDefaultAsync();
         }
 
         /// <summary>
@@ -217,11 +216,9 @@ namespace BeSafePlus.Database
             string dateString = date.ToString("yyyy-MM-dd");
 
             // Retrieve the StepCount for the given date
-            var stepCount = await _connection.Table<StepCount>()
+            return await _connection.Table<StepCount>()
                                          .Where(f => f.Date == dateString)
                                          .FirstOrDefaultAsync();
-
-            return stepCount;
         }
 
         /**
@@ -233,11 +230,9 @@ namespace BeSafePlus.Database
             string dateString = date.ToString("yyyy-MM-dd");
 
             // Retrieve the StepAlert for the given date
-            var stepAlert = await _connection.Table<StepAlert>()
+            return await _connection.Table<StepAlert>()
                                          .Where(f => f.Date == dateString)
                                          .FirstOrDefaultAsync();
-
-            return stepAlert;
         }
 
 
@@ -275,10 +270,7 @@ namespace BeSafePlus.Database
         {
             // The state is stored as its enum name, so renaming an enum member changes the text in
             // stored rows.
-            string UserActivityLevel = userActivityState.ToString();
-            string Time = timeOfActivityChange.ToString("yyyy-MM-dd HH:mm:ss");
-
-            await _connection.InsertAsync(new ActivityLevel() { UserActivityLevel = UserActivityLevel, Time = Time });
+            await _connection.InsertAsync(new ActivityLevel() { UserActivityLevel = userActivityState.ToString(), Time = timeOfActivityChange.ToString("yyyy-MM-dd HH:mm:ss") });
         }
 
         public async Task FlushActivityLevel()
@@ -328,8 +320,7 @@ namespace BeSafePlus.Database
 
         public async Task<RedCapToken?> GetRedCapToken()
         {
-            var redCapToken = await _connection.Table<RedCapToken>().FirstOrDefaultAsync();
-            return redCapToken;
+            return await _connection.Table<RedCapToken>().FirstOrDefaultAsync();
         }
 
         /// <summary>

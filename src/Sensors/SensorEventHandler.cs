@@ -62,9 +62,7 @@ namespace BeSafePlus.Sensors
 
             var services = IPlatformApplication.Current?.Services;
 
-            IReportService? reportService = services?.GetService<IReportService>();
-
-            _reportService = reportService;
+            _reportService = services?.GetService<IReportService>();
         }
 
         public int DailySteps { get; set; }

@@ -123,7 +123,7 @@ namespace BeSafePlus.Services
 
                     var stepsReport = new Steps
                     {
-                        TotalSteps = (int)(steps ?? 0)
+                        TotalSteps = steps ?? 0
                     };
 
 
@@ -142,9 +142,6 @@ namespace BeSafePlus.Services
                     await _localDatabase.SaveActivityLevel(finalRecord.ActivityState, finalRecord.Time);
                     foreach (var todays in ActivityLevelDto.ConvertToDtoList(activityLevels).Where(dto => dto.Time.Date == DateTime.Now.Date))
                         await _localDatabase.SaveActivityLevel(todays.ActivityState, todays.Time);
-
-                    activityLevels = null;
-                    finalRecord = null;
                 }
                 else
                 {

@@ -254,7 +254,7 @@ namespace BeSafePlus.ViewModels
 
             OnPropertyChanged(nameof(WeekLabel));
             OnPropertyChanged(nameof(MonthLabel));
-            ((RelayCommand)NextWeekCommand).NotifyCanExecuteChanged();
+            NextWeekCommand.NotifyCanExecuteChanged();
         }
 
         public async Task LoadMonthlySteps()

@@ -23,8 +23,6 @@ public sealed class Sensor(SensorType type, string name)
     public SensorType Type { get; } = type;
 
     public string Name { get; } = name;
-
-    public int FifoMaxEventCount => 0;
 }
 
 public sealed class SensorEvent(Sensor sensor, IList<float> values)

@@ -61,9 +61,6 @@ public class ActivityTrackingSensor : Java.Lang.Object, ISensorEventListener, IA
         _accelerometerSensor = _sensorManager?.GetDefaultSensor(SensorType.Accelerometer) 
             ?? throw new NotSupportedException("Could not initialize accelerometer sensor");
 
-        var stepMaxCount = _stepSensor.FifoMaxEventCount;
-        var accMaxCount = _accelerometerSensor.FifoMaxEventCount;
-
         if (_stepSensor != null || _accelerometerSensor != null)
         {
             _sensorManager?.RegisterListener(this, _stepSensor, SensorDelay.Normal);
