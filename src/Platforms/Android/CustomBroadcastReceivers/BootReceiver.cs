@@ -22,14 +22,14 @@ public class BootReceiver : BroadcastReceiver
     {
         if(intent?.Action == "android.intent.action.BOOT_COMPLETED" && context != null)
         {
-            var i = new Intent(context, typeof(ActivityTrackingService));
+            var serviceIntent = new Intent(context, typeof(ActivityTrackingService));
             // Nothing is started below API 26, because the foreground start call only exists from
             // there.
             if (OperatingSystem.IsAndroidVersionAtLeast(26))
             {
                 try
                 {
-                    context.StartForegroundService(i);
+                    context.StartForegroundService(serviceIntent);
                 }
                 catch(Exception ex)
                 {

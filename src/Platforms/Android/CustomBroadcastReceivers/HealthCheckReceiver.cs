@@ -44,13 +44,13 @@ public class HealthCheckReceiver : BroadcastReceiver
                     Log.Warn("ServiceHealthCheck", "ActivityTrackingService was not running. Restarting...");
                     if (context is not null)
                     {
-                        var i = new Intent(context, typeof(ActivityTrackingService));
+                        var serviceIntent = new Intent(context, typeof(ActivityTrackingService));
                         // The foreground start call only exists from API 26; older versions use
                         // StartService.
                         if (OperatingSystem.IsAndroidVersionAtLeast(26))
-                            context.StartForegroundService(i);
+                            context.StartForegroundService(serviceIntent);
                         else
-                            context.StartService(i);
+                            context.StartService(serviceIntent);
                         Log.Warn("ServiceHealthCheck", "ActivityTrackingService started sucessfully");
                     }
                 }
