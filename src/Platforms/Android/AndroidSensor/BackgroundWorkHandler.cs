@@ -1,6 +1,7 @@
 using Android.App;
 using Android.Content;
 using BeSafePlus.Platforms.Android.CustomBroadcastReceivers;
+using BeSafePlus.Platforms.Android.Scheduling;
 using BeSafePlus.Sensors;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
@@ -26,8 +27,7 @@ namespace BeSafePlus.Platforms.Android.AndroidSensor
 
             // The health check alarm (id 731) is cancelled too, or its next check would start the
             // service again; the service schedules it anew when it starts.
-            var healthCheckIntent = PendingIntent.GetBroadcast(context, AndroidRequestCodes.HealthCheck, new Intent(context, typeof(HealthCheckReceiver)), PendingIntentFlags.Immutable)!;
-            (context.GetSystemService(Context.AlarmService) as AlarmManager)?.Cancel(healthCheckIntent);
+            IPlatformApplication.Current?.Services.GetService<IScheduleService>()?.CancelAlarm<HealthCheckReceiver>(AndroidRequestCodes.HealthCheck);
         }
     }
 }

@@ -24,14 +24,7 @@ public class BeSafeScheduleService : IScheduleService
             if (alarmManager is null)
                 return;
 
-            var intent = new Intent(context, typeof(TReceiver));
-            var pendingIntentFlags = PendingIntentFlags.UpdateCurrent;
-
-            // From API 31 a pending intent must declare mutability, so Immutable is added there.
-            if (OperatingSystem.IsAndroidVersionAtLeast(31))
-                pendingIntentFlags |= PendingIntentFlags.Immutable;
-
-            var pendingIntent = PendingIntent.GetBroadcast(context, requestCode, intent, pendingIntentFlags);
+            var pendingIntent = CreatePendingIntent<TReceiver>(context, requestCode);
             // Wall-clock trigger time; for example, now plus 2 hours gives a value 7,200,000 ms
             // ahead.
             long triggerTime = DateTimeOffset.Now.ToUnixTimeMilliseconds() + (long)timeSpan.TotalMilliseconds;
@@ -59,5 +52,29 @@ public class BeSafeScheduleService : IScheduleService
             // The exception is rethrown after logging, so callers see the failure.
             throw;
         }
+    }
+
+    /// <summary>
+    /// Cancels the alarm set for TReceiver under the request code. The pending intent is built as
+    /// ScheduleAlarm builds it, since Android matches it by its flags too.
+    /// </summary>
+    public void CancelAlarm<TReceiver>(int requestCode) where TReceiver : BroadcastReceiver
+    {
+        Context context = global::Android.App.Application.Context;
+        var pendingIntent = CreatePendingIntent<TReceiver>(context, requestCode);
+        if (pendingIntent is not null)
+            (context.GetSystemService(Context.AlarmService) as AlarmManager)?.Cancel(pendingIntent);
+    }
+
+    private static PendingIntent? CreatePendingIntent<TReceiver>(Context context, int requestCode) where TReceiver : BroadcastReceiver
+    {
+        var intent = new Intent(context, typeof(TReceiver));
+        var pendingIntentFlags = PendingIntentFlags.UpdateCurrent;
+
+        // From API 31 a pending intent must declare mutability, so Immutable is added there.
+        if (OperatingSystem.IsAndroidVersionAtLeast(31))
+            pendingIntentFlags |= PendingIntentFlags.Immutable;
+
+        return PendingIntent.GetBroadcast(context, requestCode, intent, pendingIntentFlags);
     }
 }

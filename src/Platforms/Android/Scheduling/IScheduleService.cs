@@ -8,5 +8,10 @@ namespace BeSafePlus.Platforms.Android.Scheduling
         /// Schedules TReceiver to run after the given delay, keyed by the request code.
         /// </summary>
         void ScheduleAlarm<TReceiver>(int requsetCode, TimeSpan timeSpan) where TReceiver : BroadcastReceiver;
+
+        /// <summary>
+        /// Cancels the alarm set for TReceiver under the request code.
+        /// </summary>
+        void CancelAlarm<TReceiver>(int requestCode) where TReceiver : BroadcastReceiver;
     }
 }
